@@ -28,7 +28,7 @@ namespace Peldevik.BuildPieces.Tests
 
             MethodInfo[] methods = { AccessTools.Method(typeof(Player), "UpdatePlacementGhost"), AccessTools.Method(typeof(Player), "FindClosestSnapPoints") };
             foreach (MethodInfo method in methods)
-                Assert.Equal(new[] { "Peldevik.BuildPieces.RootPlacementPivot", "Peldevik.BuildPieces.TallPillarSnapAssist" }, Harmony.GetPatchInfo(method).Owners.Distinct().OrderBy(o => o));
+                Assert.Equal(new[] { "Peldevik.BuildPieces.RootPlacementPivot", "Peldevik.BuildPieces.TallPillarSnapAssist" }, Harmony.GetPatchInfo(method).Owners.OrderBy(o => o));
             Object.Destroy(Host);
             foreach (MethodInfo method in methods) Assert.Empty(Harmony.GetPatchInfo(method)?.Owners ?? Enumerable.Empty<string>());
         }
