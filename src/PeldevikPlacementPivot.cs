@@ -130,7 +130,7 @@ namespace Peldevik.BuildPieces
             List<CodeInstruction> code = new List<CodeInstruction>(instructions);
             MethodInfo closestPoint = AccessTools.Method(typeof(Collider), "ClosestPoint", new Type[] { typeof(Vector3) });
             MethodInfo subtract = AccessTools.Method(typeof(Vector3), "op_Subtraction", new Type[] { typeof(Vector3), typeof(Vector3) });
-            MethodInfo selectOffset = AccessTools.Method(typeof(PeldevikPlacementPivot), nameof(ChoosePlacementOffset));
+            MethodInfo choosePlacementOffset = AccessTools.Method(typeof(PeldevikPlacementPivot), nameof(ChoosePlacementOffset));
             int storeIndex = -1;
             bool sawCollider = false;
 
@@ -155,7 +155,7 @@ namespace Peldevik.BuildPieces
             // The offset is on the stack here. Passing the player through ChoosePlacementOffset
             // swaps it before the store.
             code.Insert(storeIndex + 1, new CodeInstruction(OpCodes.Ldarg_0));
-            code.Insert(storeIndex + 2, new CodeInstruction(OpCodes.Call, selectOffset));
+            code.Insert(storeIndex + 2, new CodeInstruction(OpCodes.Call, choosePlacementOffset));
             Debug.Log("[BelvoVo] Root-pivot placement enabled for all registered prefabs.");
             return code;
         }
